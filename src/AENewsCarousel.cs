@@ -475,7 +475,7 @@ namespace AENewsCarouselWebpart
             if (trace) dmp += "<li>Instance=" + wpInstance;
 
 
-            WebPartManager wpManager = WebPartManager.GetCurrentWebPartManager(this.Page);
+            WebPartManager wpManager = System.Web.UI.WebControls.WebParts.WebPartManager.GetCurrentWebPartManager(this.Page);
             bool inSharepointEnv = (wpManager != null);
 
             if (inSharepointEnv && owlCarousel)
@@ -485,15 +485,15 @@ namespace AENewsCarouselWebpart
 
                 if (Microsoft.SharePoint.SPContext.Current.FormContext.FormMode == SPControlMode.Edit) inFormEditMode = true; // forms edit mode
 
-                if (inFormEditMode || wpManager.DisplayMode == WebPartManager.EditDisplayMode || wpManager.DisplayMode == WebPartManager.DesignDisplayMode)
+                if (inFormEditMode || wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.EditDisplayMode || wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.DesignDisplayMode)
                     cssStyle += " .owl-carousel {max-width:999px} ";
 
                 if (trace)
                 {
                     bool boWPManager = false;
                     bool boWPManagerDategn = false;
-                    if (wpManager.DisplayMode == WebPartManager.EditDisplayMode) boWPManager = true;
-                    if (wpManager.DisplayMode == WebPartManager.DesignDisplayMode) boWPManagerDategn = true;
+                    if (wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.EditDisplayMode) boWPManager = true;
+                    if (wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.DesignDisplayMode) boWPManagerDategn = true;
                     dmp += "<li>wpManager=" + boWPManager + "|" + boWPManagerDategn + "|" + inFormEditMode;
 
                 }
