@@ -19,5 +19,17 @@ namespace AENewsCarousel.Tests
             Assert.Contains("owl.owlCarousel(", html);
             Assert.Contains("768:{items:2}", html);
         }
+    
+        [Fact]
+        public void ClassicCarouselFillsTheTemplates()
+        {
+            string html = Harness.Render("Classic", "ListName=\"News\" Responsive=\"false\" NbrColumns=\"2\" ItemsToScroll=\"1\" Speed=\"4\" IconHeight=\"100\"");
+            Assert.Contains("<div id=\"AENewsCarousel", html);
+            Assert.Equal(3, Count(html, "<div class=AENewsCarouselItem"));
+            Assert.Contains("style=\"top:50px\"", html);
+            Assert.Contains("items: 2,", html);
+            Assert.Contains("scroll: { items: 1 }", html);
+            Assert.Contains("auto: 4000,", html);
+        }
     }
 }

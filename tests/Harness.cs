@@ -1,7 +1,9 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Web;
 using System.Web.Hosting;
+using System.Xml.Linq;
 
 namespace AENewsCarousel.Tests
 {
@@ -14,11 +16,22 @@ namespace AENewsCarousel.Tests
         public string Get(string page, string query)
         {
             StringWriter writer = new StringWriter();
-            HttpRuntime.ProcessRequest(new SimpleWorkerRequest(page, query, writer));
+            HttpRuntime.ProcessRequest(new WorkerRequest(page, query, writer));
             return writer.ToString();
         }
 
         public override object InitializeLifetimeService() { return null; }
+
+        private class WorkerRequest : SimpleWorkerRequest
+        {
+            public WorkerRequest(string page, string query, TextWriter output) : base(page, query, output) { }
+
+            // as the FastCGI host maps a path: the application's folder, then the rest of the path
+            public override string MapPath(string path)
+            {
+                return GetAppPathTranslated() + path.Substring(GetAppPath().Length).TrimStart('/');
+            }
+        }
 
         public static string Request(string page, string query)
         {
@@ -52,6 +65,20 @@ namespace AENewsCarousel.Tests
                 "</ZoneTemplate></wp:WebPartZone>\n" +
                 "</form></body></html>\n");
             return Request(page + ".aspx", query);
+        }
+
+        // moves the install date that the host keeps for the carousel of a page
+        public static void SetInstallDate(string page, DateTime date)
+        {
+            lock (Site)
+            {
+                string path = Path.Combine(Site, "App_Data", "Personalization.xml");
+                XElement store = XElement.Load(path);
+                foreach (XElement property in store.Elements("property"))
+                    if ((string)property.Attribute("page") == "~/" + page + ".aspx" && (string)property.Attribute("name") == "InstallDate")
+                        property.SetAttributeValue("value", TypeDescriptor.GetConverter(typeof(DateTime)).ConvertToInvariantString(date));
+                store.Save(path);
+            }
         }
     }
 }
