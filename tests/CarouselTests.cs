@@ -19,17 +19,32 @@ namespace AENewsCarousel.Tests
             Assert.Contains("owl.owlCarousel(", html);
             Assert.Contains("768:{items:2}", html);
         }
-    
+
         [Fact]
         public void ClassicCarouselFillsTheTemplates()
         {
             string html = Harness.Render("Classic", "ListName=\"News\" Responsive=\"false\" NbrColumns=\"2\" ItemsToScroll=\"1\" Speed=\"4\" IconHeight=\"100\"");
-            Assert.Contains("<div id=\"AENewsCarousel", html);
+            Assert.Matches("<div id=\"AENewsCarousel\\d+\" class=\"AENewsCarousel\">", html);
+            Assert.Matches("id=\"AENewsCarousel\\d+_next\" class=\"AENewsCarouselNext\" href=\"#\" style=\"top:50px\"", html);
+            Assert.Matches("next: '#AENewsCarousel\\d+_next'", html);
             Assert.Equal(3, Count(html, "<div class=AENewsCarouselItem"));
-            Assert.Contains("style=\"top:50px\"", html);
             Assert.Contains("items: 2,", html);
             Assert.Contains("scroll: { items: 1 }", html);
             Assert.Contains("auto: 4000,", html);
+        }
+
+        [Fact]
+        public void ClassicCarouselPicksTheTemplateOfItsButtons()
+        {
+            string html = Harness.Render("ClassicNoButtons", "ListName=\"News\" Responsive=\"false\" ShowButtons=\"false\" Options=\"pager=1\"");
+            Assert.Contains("class=\"AENewsCarousel\">", html);
+            Assert.DoesNotContain("_next", html);
+            Assert.DoesNotContain("_pager", html);
+
+            html = Harness.Render("ClassicPager", "ListName=\"News\" Responsive=\"false\" Options=\"pager=1\"");
+            Assert.Matches("id=\"AENewsCarousel\\d+_pager\"", html);
+            Assert.Matches("pagination: '#AENewsCarousel\\d+_pager'", html);
+            Assert.Contains("_next", html);
         }
     }
 }
