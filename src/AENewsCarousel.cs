@@ -1191,12 +1191,13 @@ namespace AENewsCarouselWebpart
                                     if (containsLikesCount)
                                     {
                                         likeid++;
+                                        string likesCount = "";
                                         if (item["LikesCount"] != null)
                                         {
-                                            string likesCount = item["LikesCount"].ToString();
+                                            likesCount = item["LikesCount"].ToString();
                                         }
 
-                                        likes = "<p class=AENClikes style='position:absolute;bottom:0;right:12px'><span ID='LikeCount" + likeid + "' class='likecount'></span><a href='#' onclick='AELikePage(" + likeid + ",\"" + webUrl + "\",\"" + list.ID.ToString() + "\"," + item.ID + ")' ID='LikeButton" + likeid + "' class='LikeButton'></a></p>";
+                                        likes = "<p class=AENClikes style='position:absolute;bottom:0;right:12px'><span ID='LikeCount" + likeid + "' class='likecount'>" + likesCount + "</span><a href='#' onclick='AELikePage(" + likeid + ",\"" + webUrl + "\",\"" + list.ID.ToString() + "\"," + item.ID + ")' ID='LikeButton" + likeid + "' class='LikeButton'></a></p>";
                                         if (!_Responsive) tool += "<br><br>";
 
                                     }

@@ -46,5 +46,15 @@ namespace AENewsCarousel.Tests
             Assert.Matches("pagination: '#AENewsCarousel\\d+_pager'", html);
             Assert.Contains("_next", html);
         }
+    
+        [Fact]
+        public void LikesShowTheCountAndTheLikeButton()
+        {
+            string html = Harness.Render("Likes", "ListName=\"News\" ShowLikes=\"true\"");
+            Assert.Contains("src='/_layouts/15/images/AENewsCarouselWebpart/AELikes.js'", html);
+            Assert.Matches("<span ID='LikeCount(\\d+)' class='likecount'>5</span><a href='#' onclick='AELikePage\\(\\1,\"http://127.0.0.1\",\"0b6f6c1e-5d2a-4c7e-9a51-3f1e2d4c5b6a\",1\\)' ID='LikeButton\\1'", html);
+            Assert.Matches("class='likecount'></span><a href='#' onclick='AELikePage\\(\\d+,\"http://127.0.0.1\",\"0b6f6c1e-5d2a-4c7e-9a51-3f1e2d4c5b6a\",2\\)'", html);
+            Assert.Contains("SP.SOD.registerSod('reputation.js', '/_layouts/15/reputation.js');", html);
+        }
     }
 }

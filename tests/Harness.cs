@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using System.Xml.Linq;
@@ -16,7 +17,9 @@ namespace AENewsCarousel.Tests
         public string Get(string page, string query)
         {
             StringWriter writer = new StringWriter();
-            HttpRuntime.ProcessRequest(new WorkerRequest(page, query, writer));
+            WorkerRequest request = new WorkerRequest(page, query, writer);
+            HttpRuntime.ProcessRequest(request);
+            request.Ended.WaitOne();
             return writer.ToString();
         }
 
@@ -24,7 +27,11 @@ namespace AENewsCarousel.Tests
 
         private class WorkerRequest : SimpleWorkerRequest
         {
+            public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+
             public WorkerRequest(string page, string query, TextWriter output) : base(page, query, output) { }
+
+            public override void EndOfRequest() { Ended.Set(); }
 
             // as the FastCGI host maps a path: the application's folder, then the rest of the path
             public override string MapPath(string path)
@@ -33,10 +40,11 @@ namespace AENewsCarousel.Tests
             }
         }
 
-        public static string Request(string page, string query)
+        public static string Request(string page, string query, string markup = null)
         {
             lock (Site)
             {
+                if (markup != null) File.WriteAllText(Path.Combine(Site, page), markup);
                 if (host == null)
                 {
                     Directory.CreateDirectory(Path.Combine(Site, "bin"));
@@ -52,7 +60,7 @@ namespace AENewsCarousel.Tests
         // writes a web part page with the carousel set by these attributes, then requests it
         public static string Render(string page, string attributes, string query = "")
         {
-            File.WriteAllText(Path.Combine(Site, page + ".aspx"),
+            return Request(page + ".aspx", query,
                 "<%@ Page Language=\"C#\" %>\n" +
                 "<%@ Register Assembly=\"AENewsCarouselWebpart\" Namespace=\"AENewsCarouselWebpart\" TagPrefix=\"ae\" %>\n" +
                 "<%@ Register Assembly=\"AENewsCarouselWebpart\" Namespace=\"System.Web.UI.WebControls.WebParts\" TagPrefix=\"wp\" %>\n" +
@@ -64,7 +72,6 @@ namespace AENewsCarousel.Tests
                 "<ae:AENewsCarousel runat=\"server\" ID=\"news\" TitleField=\"Title\" TooltipField=\"Body\" " + attributes + " />\n" +
                 "</ZoneTemplate></wp:WebPartZone>\n" +
                 "</form></body></html>\n");
-            return Request(page + ".aspx", query);
         }
 
         // moves the install date that the host keeps for the carousel of a page
