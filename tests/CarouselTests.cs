@@ -56,5 +56,22 @@ namespace AENewsCarousel.Tests
             Assert.Matches("class='likecount'></span><a href='#' onclick='AELikePage\\(\\d+,\"http://127.0.0.1\",\"0b6f6c1e-5d2a-4c7e-9a51-3f1e2d4c5b6a\",2\\)'", html);
             Assert.Contains("SP.SOD.registerSod('reputation.js', '/_layouts/15/reputation.js');", html);
         }
+    
+        [Fact]
+        public void ItemsShowTheirPictureTextNewFlagAndColor()
+        {
+            string html = Harness.Render("Pictures", "ListName=\"Pictures\" PictureField=\"Picture\" More=\"-7\" Options=\"newflag=10000\"");
+            Assert.Contains("background-image:url(/img/a.jpg)", html);
+            Assert.Contains("background-image:url(/img/b.png)", html);
+            Assert.Contains("background-image:url(http://127.0.0.1/Lists/Pictures/Attachments/3/c.gif)", html);
+            Assert.Contains("<a href='http://127.0.0.1/Lists/Pictures/Attachments/3/doc.pdf' target=_blank title='view PDF..'><img style='display:inline-block;vertical-align:text-bottom' src='/_layouts/images/icpdf.png' border=0 /> doc</a>", html);
+            Assert.Contains("red sky... <a class=AENewsCarouselLink", html);
+            Assert.Equal(1, Count(html, "class='ms-newdocument-icon'"));
+            Assert.Contains("<div class=AENewsCarouselItem style='background:#ff0000;'>", html);
+            Assert.Contains("<span class=AENewsCarouselTitle style=';color:#ffffff'>", html);
+
+            html = Harness.Render("Embedded", "ListName=\"Pictures\" Options=\"picturecolumn=embedded\"");
+            Assert.Contains("background-image:url(/img/d.jpg)", html);
+        }
     }
 }
