@@ -129,9 +129,10 @@ namespace System.Web.UI.WebControls.WebParts
             {
                 foreach (PropertyInfo property in part.GetType().GetProperties())
                 {
-                    object value;
-                    if (!personalized.TryGetValue(part.ID + "|" + property.Name, out value) || Equals(value, property.GetValue(part, null))) continue;
-                    value = property.GetValue(part, null);
+                    object before;
+                    if (!personalized.TryGetValue(part.ID + "|" + property.Name, out before)) continue;
+                    object value = property.GetValue(part, null);
+                    if (Equals(before, value)) continue;
                     XElement saved = Stored(part, property);
                     if (saved == null)
                     {
