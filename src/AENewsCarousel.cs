@@ -224,7 +224,7 @@ namespace AENewsCarouselWebpart
             if (objField != null && !(objField is DBNull))
             { 
                 myConnField = (string)objField;
-                dmp += ": Value=" + myConnField + "<br>";
+                dmp += ": Value=" + SPHttpUtility.HtmlEncode(myConnField) + "<br>";
             }
             
         }
@@ -608,12 +608,12 @@ namespace AENewsCarouselWebpart
 
             }
 
+            SPSite site = null; 
+            Boolean isExternalSite = false;
+            SPWeb web = null;
+
             try
             {
-                SPSite site = null; 
-                Boolean isExternalSite = false;
-                SPWeb web = null;
-
                 if (!string.IsNullOrEmpty(_SiteName))
                 {
                     if (_SiteName.StartsWith("http"))
@@ -638,7 +638,7 @@ namespace AENewsCarouselWebpart
                 {
                     try
                     {
-                        if (trace) dmp += "<li>FieldConnection=" + myConnField;
+                        if (trace) dmp += "<li>FieldConnection=" + SPHttpUtility.HtmlEncode(myConnField);
                         if (listName == "[filter]")
                         {
                             if (!string.IsNullOrEmpty(myConnField))
@@ -729,7 +729,7 @@ namespace AENewsCarouselWebpart
 
                         if (!string.IsNullOrEmpty(_MenuCSS) && !_Responsive) lit += "<style>.AENewsCarousel {" + _MenuCSS + "}</style>";
 
-                        string backUrl = "&Source=" + HttpContext.Current.Request.Url.PathAndQuery;
+                        string backUrl = "&Source=" + Uri.EscapeDataString(HttpContext.Current.Request.Url.PathAndQuery);
 
                         int listtype = (int)list.BaseTemplate;
                         if (trace) dmp += "<li>List Type=" + listtype;
@@ -777,7 +777,7 @@ namespace AENewsCarouselWebpart
                             try
                             {
 
-                                if (trace) dmp += "<li><b>" + item.ID + "</b>: " + item.Title;
+                                if (trace) dmp += "<li><b>" + item.ID + "</b>: " + SPHttpUtility.HtmlEncode(item.Title);
 
 
                                 if (containsStartsColumn && item[startsColumn] != null)
@@ -801,7 +801,7 @@ namespace AENewsCarouselWebpart
                                     string audience = item[audienceColumn].ToString();
                                     audience = audience.Trim(';');
                                     audience = audience.Replace(";", "|");
-                                    if (trace) dmp += "<br>Audience=" + audience;
+                                    if (trace) dmp += "<br>Audience=" + SPHttpUtility.HtmlEncode(audience);
                                     string[] audiences = audience.Split('|');
                                     string[] connFields = myConnField.Split(';');
                                     for (int i = 0; i < connFields.Length; i++)
@@ -834,7 +834,7 @@ namespace AENewsCarouselWebpart
                                 {
                                     title = item[_TitleField].ToString();
                                 }
-                                if (trace) dmp += "<br>Title=" + title;
+                                if (trace) dmp += "<br>Title=" + SPHttpUtility.HtmlEncode(title);
                                 if (isLib && title.Contains(".") && _TitleField == "Name")
                                 {
                                     int iof = title.IndexOf(".");
@@ -845,7 +845,7 @@ namespace AENewsCarouselWebpart
                                 if (!string.IsNullOrEmpty(urlFieldName) && item[urlFieldName] != null)
                                 {
                                     url = item[urlFieldName].ToString();
-                                    if (trace) dmp += "<br>URL=" + url;
+                                    if (trace) dmp += "<br>URL=" + SPHttpUtility.HtmlEncode(url);
                                     int iof = url.IndexOf(";#");
                                     if (iof >= 0)
                                     {
@@ -894,7 +894,7 @@ namespace AENewsCarouselWebpart
                                 {
                                     popLink = "<a class=AENewsCarouselLink [style] href='#' onclick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + PageUrl + item.ID + "', title:'" + popupTitle + "'" + popupWidth + "})}tdql1();if(event.stopPropagation){event.stopPropagation();}event.cancelBubble=true;\">";
                                 }
-                                else if (_OpenNewWindow) popLink = "<a class=AENewsCarouselLink [style] href='" + PageUrl + item.ID + "' target=_blank'>";
+                                else if (_OpenNewWindow) popLink = "<a class=AENewsCarouselLink [style] href='" + PageUrl + item.ID + "' target=_blank>";
                                 else popLink = "<a class=AENewsCarouselLink [style] href='" + PageUrl + item.ID + backUrl + "'>";
 
 
@@ -1058,7 +1058,7 @@ namespace AENewsCarouselWebpart
                                     else if (!string.IsNullOrEmpty(pictureColumn) && item[pictureColumn] != null)
                                     {
                                         iconUrl = item[pictureColumn].ToString();
-                                        if (trace) dmp += "<br>Picture=" + iconUrl;
+                                        if (trace) dmp += "<br>Picture=" + SPHttpUtility.HtmlEncode(iconUrl);
                                         if (iconUrl.StartsWith("<img"))
                                         {
                                             int iof = iconUrl.IndexOf("src=");
@@ -1094,7 +1094,7 @@ namespace AENewsCarouselWebpart
                                     else if (containsAttachmentsColumn && (bool)item[attachmentColumn])
                                         foreach (string fn in item.Attachments)
                                         {
-                                            if (trace) dmp += "<br>Attachment=" + item.Attachments.UrlPrefix + fn;
+                                            if (trace) dmp += "<br>Attachment=" + SPHttpUtility.HtmlEncode(item.Attachments.UrlPrefix + fn);
                                             string fnl = fn.ToLower();
                                             if (fnl.EndsWith(".gif") || fnl.EndsWith(".jpg") || fnl.EndsWith(".png") || fnl.EndsWith(".jpeg"))
                                             {
@@ -1105,7 +1105,7 @@ namespace AENewsCarouselWebpart
 
                                     if (!string.IsNullOrEmpty(iconUrl))
                                         iconUrl = iconUrl.Replace("'", "%27").Replace(" ", "%20").Replace("(", "%28").Replace(")", "%29");
-                                    if (trace) dmp += "<br>Icon=" + iconUrl;
+                                    if (trace) dmp += "<br>Icon=" + SPHttpUtility.HtmlEncode(iconUrl);
 
                                     if (openPicture)
                                     {
@@ -1132,7 +1132,7 @@ namespace AENewsCarouselWebpart
                                 {
                                     if (item[dateColumn] != null)
                                     {
-                                        if (trace) dmp += "<br>Date=" + item[dateColumn].ToString();
+                                        if (trace) dmp += "<br>Date=" + SPHttpUtility.HtmlEncode(item[dateColumn].ToString());
                                         dt = String.Format("{0:" + dateFormat + "}", item[dateColumn]);
                                     }
                                 }
@@ -1223,13 +1223,14 @@ namespace AENewsCarouselWebpart
 
                                 jAll += "<div class=AENewsCarouselCaption style='" + cstd + "'>";
 
-                                if (title == "???" && string.IsNullOrEmpty(_TitleField)) showTitle = false;
-                                if (showTitle)
+                                bool showItemTitle = showTitle;
+                                if (title == "???" && string.IsNullOrEmpty(_TitleField)) showItemTitle = false;
+                                if (showItemTitle)
                                 {
                                     if (titleLink)
-                                        jAll += "<span class=AENewsCarouselTitle style='" + textCSLocal + "'>" + popLink.Replace("[style]", "style='"+textCSLocal+"'") + title + newFlag + "</a></span>";
+                                        jAll += "<span class=AENewsCarouselTitle style='" + textCSLocal + "'>" + popLink.Replace("[style]", "style='"+textCSLocal+"'") + SPHttpUtility.HtmlEncode(title) + newFlag + "</a></span>";
                                     else
-                                        jAll += "<span class=AENewsCarouselTitle style='" + textCSLocal + "'>" + title + newFlag + "</a></span>";
+                                        jAll += "<span class=AENewsCarouselTitle style='" + textCSLocal + "'>" + SPHttpUtility.HtmlEncode(title) + newFlag + "</a></span>";
                                     
                                 }
                                
@@ -1270,7 +1271,7 @@ namespace AENewsCarouselWebpart
                             catch (Exception erre)
                             {
                                 lit2 = lit2 + "<br>List column error:" + erre.Message;
-                                if (trace) dmp += "<li>" + erre.StackTrace;
+                                if (trace) dmp += "<li>" + SPHttpUtility.HtmlEncode(erre.StackTrace);
                             }
 
                         }
@@ -1283,9 +1284,9 @@ namespace AENewsCarouselWebpart
                         else
                          if (owlCarousel)
                         {
-                            lit += "<div class='owl-carousel owl-theme'>" + jAll + "</div>";
+                            lit += "<div id='" + wpInstance + "' class='owl-carousel owl-theme'>" + jAll + "</div>";
                             string jScript = "<script type=\"text/javascript\">\n";
-                            jScript += "var owl = $('.owl-carousel');\n";
+                            jScript += "var owl = $('#AENewsCarousel');\n";
                             jScript += "owl.owlCarousel({";
                             if (_Speed > 0)
                             {
@@ -1324,8 +1325,8 @@ namespace AENewsCarouselWebpart
                             {
                                 jScript += @"
                                     owl.on('mouseleave',function(){
-                                        owl.trigger('stop.owl.autoplay');
-                                        owl.trigger('play.owl.autoplay', [1000]);
+                                        $(this).trigger('stop.owl.autoplay');
+                                        $(this).trigger('play.owl.autoplay', [1000]);
                                     })";
                             }
 
@@ -1427,7 +1428,7 @@ namespace AENewsCarouselWebpart
                     catch (Exception errl)
                     {
                         lit += "<br>Sharepoint Site or List not found:" + SPHttpUtility.HtmlEncode(listName) + "<br>" + SPHttpUtility.HtmlEncode(errl.Message);
-                        if (trace) dmp += "<li>" + errl.StackTrace;
+                        if (trace) dmp += "<li>" + SPHttpUtility.HtmlEncode(errl.StackTrace);
                     }
 
                 }
@@ -1435,18 +1436,20 @@ namespace AENewsCarouselWebpart
                 {
                     lit = "No Sharepoint List defined!";
                 }
-
-                if (!string.IsNullOrEmpty(_SiteName))
-                {
-                    if (isExternalSite) site.Dispose();
-                    web.Dispose();
-                }
             }
 
             catch (Exception err)
             {
                 lit = "<br>Site not found:" + _SiteName + "<br>" + err.Message;
-                if (trace) dmp += "<li>" + err.StackTrace;
+                if (trace) dmp += "<li>" + SPHttpUtility.HtmlEncode(err.StackTrace);
+            }
+            finally
+            {
+                if (!string.IsNullOrEmpty(_SiteName))
+                {
+                    if (isExternalSite && site != null) site.Dispose();
+                    if (web != null) web.Dispose();
+                }
             }
         }
 

@@ -13,11 +13,15 @@ namespace AENewsCarousel.Tests
             string html = Harness.Render("News", "ListName=\"News\" More=\"3\" NbrColumns=\"2\"");
             Assert.Equal(3, Count(html, "<div class=AENewsCarouselItem"));
             Assert.Contains(">Alpha", html);
-            Assert.Contains(">Gamma", html);
+            Assert.Contains(">Gamma &lt;draft&gt;</a>", html);
             Assert.Contains("one two three... <a class=AENewsCarouselLink", html);
             Assert.Contains("(read more)", html);
             Assert.Contains("owl.owlCarousel(", html);
             Assert.Contains("768:{items:2}", html);
+
+            // two carousels on one page: each script sets up its own
+            html = Harness.Render("TwoCarousels", "ListName=\"News\" /><ae:AENewsCarousel runat=\"server\" ID=\"events\" ListName=\"Events\"");
+            Assert.Equal(2, Regex.Matches(html, "<div id='(AENewsCarousel\\d+)' class='owl-carousel owl-theme'>.*?var owl = \\$\\('#\\1'\\);", RegexOptions.Singleline).Count);
         }
 
         [Fact]

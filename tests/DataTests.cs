@@ -43,8 +43,8 @@ namespace AENewsCarousel.Tests
             Assert.DoesNotContain("AENewsCarouselTitle", html);
             Assert.Contains("<p class=AENCdate>2020-01-01</p>", html);
 
-            html = Harness.Render("PlainLinks", "ListName=\"News\" Options=\"popup=0\"");
-            Assert.Contains("<a class=AENewsCarouselLink style='' href='http://127.0.0.1/Lists/News/DispForm.aspx?ID=1&Source=/PlainLinks.aspx'>Alpha</a>", html);
+            html = Harness.Render("PlainLinks", "ListName=\"News\" Options=\"popup=0\"", "from=O'Brien");
+            Assert.Contains("<a class=AENewsCarouselLink style='' href='http://127.0.0.1/Lists/News/DispForm.aspx?ID=1&Source=%2FPlainLinks.aspx%3Ffrom%3DO%27Brien'>Alpha</a>", html);
             Assert.DoesNotContain("showModalDialog({url:", html);
 
             Assert.Contains("<span class=AENewsCarouselTitle style=''>Alpha</a></span>", Harness.Render("NoLinks", "ListName=\"News\" Options=\"link=0\""));

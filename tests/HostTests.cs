@@ -65,7 +65,10 @@ namespace AENewsCarousel.Tests
         [Fact]
         public void TraceAppendsItsListAndDisabledRendersNothing()
         {
-            Assert.Contains("<li><b>Render</b></ul>", Harness.Render("Trace", "ListName=\"News\"", "AETrace=1"));
+            string html = Harness.Render("Trace", "ListName=\"News\"", "AETrace=1&Filter=R%26D");
+            Assert.Contains("<li><b>Render</b></ul>", html);
+            Assert.Contains("<li>FieldConnection=R&amp;D", html);
+            Assert.Contains("<li><b>3</b>: Gamma &lt;draft&gt;<br>Title=Gamma &lt;draft&gt;", html);
             Assert.Contains("<div id='news' class=''></div>", Harness.Render("Disabled", "ListName=\"News\"", "AEdisabled=1"));
             Assert.Contains("<div id='news' class=''></div>", Harness.Render("DisabledTitle", "ListName=\"News\" Title=\"News/disabled\""));
         }
