@@ -490,11 +490,11 @@ namespace AENewsCarouselWebpart
 
                 if (trace)
                 {
-                    bool boWPManager = false;
-                    bool boWPManagerDategn = false;
-                    if (wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.EditDisplayMode) boWPManager = true;
-                    if (wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.DesignDisplayMode) boWPManagerDategn = true;
-                    dmp += "<li>wpManager=" + boWPManager + "|" + boWPManagerDategn + "|" + inFormEditMode;
+                    bool boWPManagerEdit = false;
+                    bool boWPManagerDesign = false;
+                    if (wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.EditDisplayMode) boWPManagerEdit = true;
+                    if (wpManager.DisplayMode == System.Web.UI.WebControls.WebParts.WebPartManager.DesignDisplayMode) boWPManagerDesign = true;
+                    dmp += "<li>wpManager=" + boWPManagerEdit + "|" + boWPManagerDesign + "|" + inFormEditMode;
 
                 }
             }
