@@ -789,7 +789,7 @@ namespace AENewsCarouselWebpart
 
                                 if (containsEndsColumn && item[endsColumn] != null)
                                 {
-                                    DateTime dtEnd = DateTime.Parse(item[endsColumn].ToString()); ;
+                                    DateTime dtEnd = DateTime.Parse(item[endsColumn].ToString());
                                     if (trace) dmp += "<br>ends on " + dtEnd.ToShortDateString() + " " + dtEnd.ToShortTimeString();
                                     if (dtEnd < System.DateTime.Now) continue;
                                 }
@@ -1361,8 +1361,8 @@ namespace AENewsCarouselWebpart
                                 StreamReader rdr = new StreamReader(filename);
                                 string html1 = rdr.ReadToEnd();
 
-                                int top = (int)(_IconSize / 2) - 8;
-                                if (_IconHeight > 0) top = (int)(_IconHeight / 2);
+                                int top = _IconSize / 2 - 8;
+                                if (_IconHeight > 0) top = _IconHeight / 2;
                                 string barStyle = top.ToString();
                                 if (!string.IsNullOrEmpty(buttonPosition)) barStyle = buttonPosition;
                                 if (trace) dmp += "<li>top=" + barStyle;
